@@ -14,11 +14,20 @@ namespace Syvidor.NewDetours.Test
                 File.Delete("new_detours.log");
             }
             
-            // Sizing the window from the largest size can throw on consoles without a resizable
-            // window.
-            Console.WindowWidth = (Console.LargestWindowWidth - 10);
-            Console.WindowHeight = (Console.LargestWindowHeight - 10);
-            Console.SetWindowPosition(0, 0);
+            Trace.Listeners.Add(new TextWriterTraceListener("new_detours.log"));
+            Trace.Listeners.Add(new ConsoleTraceListener());
+            Trace.AutoFlush = true;
+
+            // Sizing is skipped on consoles whose window can't be sized.
+            try
+            {
+                Console.WindowWidth = (Console.LargestWindowWidth - 10);
+                Console.WindowHeight = (Console.LargestWindowHeight - 10);
+                Console.SetWindowPosition(0, 0);
+            }
+            catch (PlatformNotSupportedException)
+            {
+            }
 
             var test = new NewDetoursTest();
 

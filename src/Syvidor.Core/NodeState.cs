@@ -1,0 +1,9 @@
+namespace Syvidor.Core
+{
+    public enum NodeState
+    {
+        Unknow,
+        Fault,
+        FaultFree
+    }
+}

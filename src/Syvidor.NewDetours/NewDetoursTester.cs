@@ -80,7 +80,7 @@ namespace Syvidor.NewDetours
                 foreach (int id in members)
                 {
                     var tested = _nodes[id];
-                    var args = new TestNodeEventArgs(tester, tested, face, BitOperations.PopCount((uint)(tester.Id ^ id)));
+                    var args = new TestNodeEventArgs(tester, tested, face, Distance(tester.Id, id));
 
                     if (TestingNode != null)
                     {
@@ -149,9 +149,17 @@ namespace Syvidor.NewDetours
 
             return Enumerable.Range(first, size)
                 .Where(id => id < _nodes.Count)
-                .OrderBy(id => BitOperations.PopCount((uint)(node ^ id)))
+                .OrderBy(id => Distance(node, id))
                 .ThenBy(id => id)
                 .ToList();
+        }
+
+        /// <summary>
+        /// The number of bits in which the two ids differ.
+        /// </summary>
+        private static int Distance(int node, int other)
+        {
+            return BitOperations.PopCount((uint)(node ^ other));
         }
 
         #region Atributes

@@ -18,7 +18,7 @@ namespace Syvidor.NewDetours.Test
             Trace.Listeners.Add(new ConsoleTraceListener());
             Trace.AutoFlush = true;
 
-            // Sizing is skipped on consoles whose window can't be sized.
+            // Sizing is skipped on consoles whose window can't be sized, and when output is redirected.
             try
             {
                 Console.WindowWidth = (Console.LargestWindowWidth - 10);
@@ -26,6 +26,9 @@ namespace Syvidor.NewDetours.Test
                 Console.SetWindowPosition(0, 0);
             }
             catch (PlatformNotSupportedException)
+            {
+            }
+            catch (IOException)
             {
             }
 

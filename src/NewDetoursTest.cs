@@ -395,17 +395,17 @@ namespace Syvidor.NewDetours.Test
         {
             var neighbor = _time_stamp[tester];
 
-            foreach (var testingNode in timeStamp)
+            foreach (var stamp in timeStamp)
             {
                 // The indexer throws KeyNotFoundException if the tester reports a node missing
                 // from the default stamps, including the tester itself.
-                if (neighbor[testingNode.Key] != testingNode.Value) 
+                if (neighbor[stamp.Key] != stamp.Value) 
                 {
-                    neighbor[testingNode.Key] = testingNode.Value;
+                    neighbor[stamp.Key] = stamp.Value;
 
-                    if (VerifyTimeStamp(testingNode.Key))
+                    if (VerifyTimeStamp(stamp.Key))
                     {
-                        AddLatency(testingNode.Key, eventType, time);
+                        AddLatency(stamp.Key, eventType, time);
                     }
                 }
             }
